@@ -149,6 +149,13 @@ namespace PeakObjectIdentifier
                 }
 
                 CreateModsPanel(parent);
+
+                // A new panel starts hidden, as an injected one does, so the toggle below opens it
+                // on the first press.
+                if (_modsPanel != null)
+                {
+                    _modsPanel.SetActive(false);
+                }
             }
 
             // CreateModsPanel returns without building anything when the plugin instance is
