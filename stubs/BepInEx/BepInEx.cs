@@ -93,16 +93,15 @@ namespace BepInEx.Configuration
     /// </summary>
     public class ConfigFile
     {
+        private readonly string _path;
         private readonly Dictionary<string, string> _values;
         private readonly Dictionary<string, string> _descriptions = new Dictionary<string, string>();
 
         public ConfigFile(string configPath)
         {
-            ConfigFilePath = configPath;
+            _path = configPath;
             _values = ReadSaved();
         }
-
-        public string ConfigFilePath { get; }
 
         /// <summary>
         /// A value saved in the file wins over the default when it reads as a T; the file is then
@@ -151,20 +150,20 @@ namespace BepInEx.Configuration
                 }
             }
 
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
-            File.WriteAllText(ConfigFilePath, sb.ToString());
+            Directory.CreateDirectory(Path.GetDirectoryName(_path));
+            File.WriteAllText(_path, sb.ToString());
         }
 
         private Dictionary<string, string> ReadSaved()
         {
             var saved = new Dictionary<string, string>();
-            if (!File.Exists(ConfigFilePath))
+            if (!File.Exists(_path))
             {
                 return saved;
             }
 
             string section = string.Empty;
-            foreach (string rawLine in File.ReadAllLines(ConfigFilePath))
+            foreach (string rawLine in File.ReadAllLines(_path))
             {
                 string line = rawLine.Trim();
                 int equals = line.IndexOf('=');
@@ -190,12 +189,12 @@ namespace BepInEx.Logging
     /// </summary>
     public class ManualLogSource
     {
+        private readonly string _sourceName;
+
         public ManualLogSource(string sourceName)
         {
-            SourceName = sourceName;
+            _sourceName = sourceName;
         }
-
-        public string SourceName { get; }
 
         public void LogInfo(object data) => Log("Info", data);
 
@@ -203,7 +202,7 @@ namespace BepInEx.Logging
 
         private void Log(string level, object data)
         {
-            Console.WriteLine($"[{level,-7}:{SourceName}] {data}");
+            Console.WriteLine($"[{level,-7}:{_sourceName}] {data}");
         }
     }
 }

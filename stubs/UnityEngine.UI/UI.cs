@@ -130,7 +130,6 @@ namespace UnityEngine.UI
     {
         public enum FitMode
         {
-            Unconstrained,
             PreferredSize
         }
 
@@ -141,7 +140,6 @@ namespace UnityEngine.UI
     {
         public enum ScaleMode
         {
-            ConstantPixelSize,
             ScaleWithScreenSize
         }
 

@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None,
         F5,
         F6,
         F7,
@@ -137,7 +136,7 @@ namespace UnityEngine
 
         internal static readonly HashSet<KeyCode> Pressed = new HashSet<KeyCode>();
 
-        public static int FrameCount { get; private set; }
+        internal static int FrameCount { get; private set; }
 
         /// <summary>
         /// What the last frame's OnGUI calls drew.
@@ -250,7 +249,6 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        public string name { get; internal set; }
     }
 
     public static class SceneManager
@@ -271,7 +269,7 @@ namespace UnityEngine.SceneManagement
                 }
             }
 
-            sceneLoaded?.Invoke(new Scene { name = sceneName }, LoadSceneMode.Single);
+            sceneLoaded?.Invoke(new Scene(), LoadSceneMode.Single);
         }
     }
 }
