@@ -242,7 +242,7 @@ namespace PeakObjectIdentifier
         /// </summary>
         private void DrawBox(Camera cam, HighlightEntry entry, PeakObjectIdentifierPlugin plugin)
         {
-            if (entry.GameObject == null || !entry.Bounds.HasValue)
+            if (entry.GameObject == null)
             {
                 return;
             }
@@ -311,7 +311,7 @@ namespace PeakObjectIdentifier
 
             foreach (HighlightEntry entry in _entries)
             {
-                if (entry.GameObject == null || !entry.Bounds.HasValue)
+                if (entry.GameObject == null)
                 {
                     continue;
                 }

@@ -51,12 +51,11 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Marks the object's GameObject so that SceneManager.LoadScene keeps it.
+        /// Marks a GameObject so that SceneManager.LoadScene keeps it.
         /// </summary>
         public static void DontDestroyOnLoad(Object target)
         {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            go.KeepOnLoad = true;
+            ((GameObject)target).KeepOnLoad = true;
         }
 
         internal static void DestroyImmediate(Object obj)
