@@ -216,9 +216,9 @@ namespace PeakObjectIdentifier
             try
             {
                 if (string.IsNullOrWhiteSpace(pattern)) return null;
-                pattern = pattern.Replace(';', '|').Replace(',', '|');
-                // A list made only of separators, e.g. ",;", becomes "||". That would match every
-                // string, so it is treated as no pattern.
+                // Empty terms, e.g. from "luggage," or "a,,b", are dropped, as an empty alternative
+                // would match every string. A list made only of separators is treated as no pattern.
+                pattern = string.Join("|", pattern.Replace(';', '|').Replace(',', '|').Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries));
                 if (string.IsNullOrWhiteSpace(pattern.Replace("|", string.Empty))) return null;
 
                 return new System.Text.RegularExpressions.Regex(

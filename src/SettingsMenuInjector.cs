@@ -570,10 +570,10 @@ namespace PeakObjectIdentifier
             VerticalLayoutGroup root = _modsPanel.AddComponent<VerticalLayoutGroup>();
             root.padding = new RectOffset(16, 16, 16, 16);
             root.spacing = 10f;
-            // The root controls child width only. Each row sets its own height through sizeDelta
-            // and its LayoutElement.
+            // The root sizes each child to its preferred height, and the scroll area's
+            // flexibleHeight takes the height that is left.
             root.childControlWidth = true;
-            root.childControlHeight = false;
+            root.childControlHeight = true;
             root.childForceExpandWidth = true;
             root.childForceExpandHeight = false;
 

@@ -39,7 +39,7 @@ namespace PeakObjectIdentifier.Tests
         }
 
         [Fact]
-        public void InvalidOrSeparatorOnlyPatternsMatchNothing()
+        public void InvalidPatternsAndEmptyTermsMatchNothing()
         {
             PeakObjectIdentifierPlugin plugin = Load();
             GameObject suitcase = Place("Suitcase", 0f, 0f, 5f);
@@ -52,6 +52,11 @@ namespace PeakObjectIdentifier.Tests
             plugin.Patterns[Classification.Luggage].Value = ",;";
             plugin.RebuildRegexes();
             Assert.Equal(Classification.None, ObjectClassifier.Classify(suitcase));
+
+            plugin.Patterns[Classification.Luggage].Value = "suitcase,,bag;";
+            plugin.RebuildRegexes();
+            Assert.Equal(Classification.Luggage, ObjectClassifier.Classify(suitcase));
+            Assert.Equal(Classification.None, ObjectClassifier.Classify(Place("Nothing", 0f, 0f, 5f)));
         }
     }
 }
