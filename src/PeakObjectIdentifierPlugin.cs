@@ -218,7 +218,7 @@ namespace PeakObjectIdentifier
                 if (string.IsNullOrWhiteSpace(pattern)) return null;
                 // Empty terms, e.g. from "luggage," or "a,,b", are dropped, as an empty alternative
                 // would match every string. A list made only of separators is treated as no pattern.
-                pattern = string.Join("|", pattern.Replace(';', '|').Replace(',', '|').Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries));
+                pattern = string.Join("|", pattern.Split(new[] { ',', ';', '|' }, StringSplitOptions.RemoveEmptyEntries));
                 if (string.IsNullOrWhiteSpace(pattern.Replace("|", string.Empty))) return null;
 
                 return new System.Text.RegularExpressions.Regex(
