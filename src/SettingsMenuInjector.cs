@@ -590,7 +590,7 @@ namespace PeakObjectIdentifier
 
             CreateSeparator(root.transform);
 
-            GameObject scrollArea = CreateScrollArea(root.transform, out GameObject content);
+            CreateScrollArea(root.transform, out GameObject content);
             Transform scroll = content.transform;
 
             CreateSection(scroll, "General");
