@@ -688,10 +688,10 @@ namespace PeakObjectIdentifier
             // height to fit the rows. That extra height is what the ScrollRect scrolls, with rows
             // added downward from the top.
             contentRt.anchorMin = new Vector2(0f, 1f);
-            contentRt.anchorMax = new Vector2(1f, 1f);
+            contentRt.anchorMax = Vector2.one;
             contentRt.pivot = new Vector2(0.5f, 1f);
-            contentRt.offsetMin = new Vector2(0f, 0f);
-            contentRt.offsetMax = new Vector2(0f, 0f);
+            contentRt.offsetMin = Vector2.zero;
+            contentRt.offsetMax = Vector2.zero;
 
             VerticalLayoutGroup contentLayout = contentGo.AddComponent<VerticalLayoutGroup>();
             contentLayout.padding = new RectOffset(4, 8, 4, 4);
